@@ -1,0 +1,40 @@
+namespace Brimerel.Agent.DeviceConnect
+{
+    /// <summary>
+    /// Link User Manager Internal Interface.
+    /// </summary>
+    internal interface ILinkUserManagerInternal
+    {
+        /// <summary>
+        /// Get userlink and QR Image link.
+        /// </summary>
+        /// <returns>User Link and QR Image Link.</returns>
+        (string linkCode, string requestId, string qrLink) GetUserLinkAndQrImageLink();
+
+        /// <summary>
+        /// LinkUserToCloudWithPassword.
+        /// </summary>
+        /// <param name="userName">username.</param>
+        /// <param name="password">password.</param>
+        /// <param name="deviceName">device name.</param>
+        /// <returns>Principal ID and status.</returns>
+        (string principalId, string status) LinkUserCloud(string userName, string password, string deviceName);
+
+        /// <summary>
+        /// Unlink User Cloud.
+        /// </summary>
+        /// <param name="pricipalId">principal Id.</param>
+        /// <returns>response.</returns>
+        string UnlinkUserCloud(string pricipalId);
+
+        /// <summary>
+        /// Unlink User Cloud.
+        /// </summary>
+        /// <param name="newRole">new Role.</param>
+        /// <param name="principalId">principal Id.</param>
+        /// <param name="requestId">request Id.</param>
+        /// <param name="requestedPrincipalId">requated Principal Id.</param>
+        /// <returns>result.</returns>
+        (string result, string status) ModifyUserRole(string newRole, string principalId, string requestId, string requestedPrincipalId);
+    }
+}
