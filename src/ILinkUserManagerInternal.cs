@@ -9,7 +9,7 @@ namespace Brimerel.Agent.DeviceConnect
         /// Get userlink and QR Image link.
         /// </summary>
         /// <returns>User Link and QR Image Link.</returns>
-        (string linkCode, string requestId, string qrLink) GetUserLinkAndQrImageLink();
+        (string userLink, string imageUrl, string error) GetUserLinkAndQrImageLink();
 
         /// <summary>
         /// LinkUserToCloudWithPassword.
@@ -18,7 +18,7 @@ namespace Brimerel.Agent.DeviceConnect
         /// <param name="password">password.</param>
         /// <param name="deviceName">device name.</param>
         /// <returns>Principal ID and status.</returns>
-        (string principalId, string status) LinkUserCloud(string userName, string password, string deviceName);
+        (string principalId, string error) LinkUserCloud(string userName, string password, string deviceName);
 
         /// <summary>
         /// Unlink User Cloud.
@@ -35,6 +35,6 @@ namespace Brimerel.Agent.DeviceConnect
         /// <param name="requestId">request Id.</param>
         /// <param name="requestedPrincipalId">requated Principal Id.</param>
         /// <returns>result.</returns>
-        (string result, string status) ModifyUserRole(string newRole, string principalId, string requestId, string requestedPrincipalId);
+        (string userRole, string error) ModifyUserRole(string newRole, string principalId, string requestId, string requestedPrincipalId);
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using Brimerel.Agent.Service.Contracts;
-using Brimerel.Agent.Service.Contracts.Logging;
-using Brimerel.Agent.Service.Contracts.Logging.SharedComponentEvents;
 using Brimerel.Agent.Service.Contracts.Models;
 using Brimerel.Agent.Service.Model.Util;
 using Brimerel.Sysadex.Device.Sdk.Client;

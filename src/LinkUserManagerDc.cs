@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Brimerel.Agent.Service.Contracts;
-using Brimerel.Agent.Service.Contracts.Logging;
 using Brimerel.Sysadex.Device.Sdk.Model;
 
 namespace Brimerel.Agent.DeviceConnect
