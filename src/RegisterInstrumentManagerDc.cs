@@ -110,7 +110,7 @@ namespace Brimerel.Agent.DeviceConnect
             // object still counts as failure.
             if (response.Result?.ErrorMessage != null)
             {
-                return (null, $"Reason : Reset Device Error : {response.Result.ErrorMessage}");
+                return (null, $"Reason : Reset Device Error : {response.Result.ErrorMessage.errorMessage}");
             }
 
             // The client is renewed only after a successful reset; on failure the existing client
