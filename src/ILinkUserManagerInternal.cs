@@ -17,7 +17,7 @@ namespace Brimerel.Agent.DeviceConnect
         /// <param name="userName">username.</param>
         /// <param name="password">password.</param>
         /// <param name="deviceName">device name.</param>
-        /// <returns>Principal ID and status.</returns>
+        /// <returns>Principal ID and error.</returns>
         (string principalId, string error) LinkUserCloud(string userName, string password, string deviceName);
 
         /// <summary>
