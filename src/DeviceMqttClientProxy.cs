@@ -15,7 +15,7 @@ namespace Brimerel.Agent.DeviceConnect
     /// manager allows connecting. It adds an optional five-minute self ping and re-raises the
     /// client's remote events to subscribers of this proxy.
     /// </summary>
-    internal sealed class DeviceMqttClientProxy : IDeviceMqttClient
+    internal sealed class DeviceMqttClientProxy : IDeviceMqttClient, IDisposable
     {
         private const string CloudDisconnectedMessage = "Cloud disconnected";
         private const string AlmanacDisabledMessage = "Almanac Disabled";

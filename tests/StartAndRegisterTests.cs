@@ -80,5 +80,31 @@ namespace Tests
                 () => prod.Get<IRegisterInstrumentManagerInternal>().InitializeInstrument("SN-1001"));
             Assert.Equal("ENV not implemented: Prod", notImplemented.Message);
         }
+
+        [Fact]
+        public void J16_stopping_disconnects_the_device_and_a_start_that_found_no_client_stops_quietly()
+        {
+            var host = new TestHost().Start();
+            var deviceId = host.Register();
+            var provider = host.Provider;
+            Assert.True(provider.IsConnected);
+
+            host.Dispose();
+
+            Assert.False(provider.IsConnected);
+            // With no connected client the cloud holds the command for the device's next client.
+            TestHost.Cloud.SendCommand(deviceId, "unlinkUser", "a", new Dictionary<string, string> { ["unlinkedUserPrincipalId"] = "u" });
+            using var next = new TestHost().Start();
+            next.EndStartup();
+            var unlinked = new List<string>();
+            next.Listener.OnUnlinkUserEventReceived += (_, e) => unlinked.Add(e.Request.UserPrincipalIdToDeactivate);
+            next.Listener.RenewClientAndControlRemoteCommands(deviceId);
+            next.Listener.StartReceivingOfflineCommands();
+            Assert.Equal(new[] { "u" }, unlinked);
+
+            var lost = new TestHost();
+            lost.Get<IDeviceConnectBootStrap>().Initialize("Moon", DeviceConnectClientTypes.InstrumentControl, Path.GetTempPath(), null);
+            lost.Dispose();
+        }
     }
 }
