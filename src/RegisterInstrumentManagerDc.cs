@@ -88,9 +88,9 @@ namespace Brimerel.Agent.DeviceConnect
                 return (null, $"Reason : Rename Device Error : {response.Result.ErrorMessage.errorMessage}");
             }
 
-            // Not reached when the error check returned, but Result and Entity are still
-            // dereferenced without null checks if the response carried no error and no result.
-            return (response.Result.Entity.Status, null);
+            // A response with no error and no result or entity, as a pseudo client gives, yields a
+            // null status.
+            return (response.Result?.Entity?.Status, null);
         }
 
         private (string status, string errorRemarks) UnRegisterWithDeviceConnectIot(string userPrincipalId)

@@ -28,6 +28,10 @@ namespace Tests
             Assert.Same(request, renamed.Result);
             Assert.Equal("Bench 2", TestHost.Cloud.GetDevice(deviceId).Name);
             Assert.Equal(new[] { "RenameDevice" }, host.Gateway.Calls);
+
+            // Unregistered, the pseudo client answers with neither an error nor an entity.
+            using var unregistered = new TestHost().Start();
+            Assert.True(unregistered.Get<IRegisterInstrumentManagerWebInternal>().RenameDevice(Rename("Bench 3", admin)).IsSuccess);
         }
 
         [Fact]
