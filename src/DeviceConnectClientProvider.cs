@@ -105,7 +105,7 @@ namespace Brimerel.Agent.DeviceConnect
             // Unsubscribe before disposing so the old proxy's Disposed event does not re-enter
             // Renew.
             var old = Client;
-            (Client as DeviceMqttClientProxy).Disposed -= ProxyDisposed;
+            (Client as DeviceMqttClientProxy)?.Disposed -= ProxyDisposed;
             (Client as DeviceMqttClientProxy)?.Dispose();
 
             _progressNotifier.RaiseNotifyLogOnly(eventSource, $"SYSADEX connection {_connectionManager?.IsConnectAllowed}");
