@@ -93,8 +93,8 @@ namespace Brimerel.Agent.DeviceConnect
             {
                 if (_selfPing)
                 {
-                    // Each call creates a new timer without disposing the previous one. Calling
-                    // Connect twice leaves two timers pinging.
+                    // A new connect replaces the previous timer, so only one timer pings.
+                    _pingTimer?.Dispose();
                     _pingTimer = new Timer(5 * 60 * 1000); // 5 minutes in milliseconds
                     _pingTimer.Elapsed += PingTimerElapsed;
                     _pingTimer.Enabled = true;
