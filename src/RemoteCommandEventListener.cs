@@ -23,11 +23,12 @@ namespace Brimerel.Agent.DeviceConnect
         private readonly IDeviceConnectClientProvider _deviceConnectClientProvider;
         private readonly IGwClientFactory _gwClientFactory;
         private readonly IIotExceptionHandler _iotExceptionHandler;
+        private readonly IProgressNotifier _progressNotifier;
         const int MaxEventArgs = 100;
         private bool _isRemoteCommandsUnsubscribed;
 
         public RemoteCommandEventListener(IDeviceConnectClientProvider deviceConnectClientProvider,
-            IGwClientFactory gwClientFactory, IIotExceptionHandler iotExceptionHandler)
+            IGwClientFactory gwClientFactory, IIotExceptionHandler iotExceptionHandler, IProgressNotifier progressNotifier)
         {
             _deviceConnectClientProvider = deviceConnectClientProvider;
             // Subscribed for the object's lifetime so handlers move to each new client; Dispose
@@ -35,6 +36,7 @@ namespace Brimerel.Agent.DeviceConnect
             _deviceConnectClientProvider.ClientRenewed += DeviceConnectClientProviderClientRenewed;
             _gwClientFactory = gwClientFactory;
             _iotExceptionHandler = iotExceptionHandler;
+            _progressNotifier = progressNotifier;
         }
 
         #region IRemoteCommandEventListener
@@ -73,6 +75,7 @@ namespace Brimerel.Agent.DeviceConnect
                 client.RemoteModifyUserRoleEvent += RemoteModifyUserRoleEventHandler;
                 client.RemoteCommandEvent += RemoteCommandEventHandler;
                 _iotExceptionHandler.StartListeningRemoteException();
+                _isRemoteCommandsUnsubscribed = false;
 
                 AddDelayOnStartup();
             }
@@ -102,7 +105,7 @@ namespace Brimerel.Agent.DeviceConnect
         public void AddDelayOnStartup()
         {
             // At startup consumption waits 20 seconds so commands already queued are buffered
-            // first; later calls start consuming at once.
+            // first; later calls find the consumer already running.
             if (_isServiceStartup)
             {
                 //Delay 20 seconds for cosuming the  command in the current message queue
@@ -140,6 +143,11 @@ namespace Brimerel.Agent.DeviceConnect
         //Methods for listening Only E2M event at the  service startup
         public void StartConsume()
         {
+            // Only the first call starts the consumer of the shared buffer.
+            if (!_isServiceStartup)
+            {
+                return;
+            }
             // Clearing the flag first makes later events bypass the buffer and be handled directly
             // by their handlers.
             _isServiceStartup = false;
@@ -275,9 +283,9 @@ namespace Brimerel.Agent.DeviceConnect
             }
             catch (Exception e1)
             {
-                // Exceptions are swallowed so a failing subscriber never propagates back into the
-                // MQTT client.
-                string Logging = e1.Message;
+                // Exceptions are logged and swallowed so a failing subscriber never propagates back
+                // into the MQTT client.
+                _progressNotifier.RaiseNotifyLogOnly(nameof(RemoteCommandEventListener), e1.Message);
             }
         }
         public void RemoteModifyUserRoleEventHandler(object sender, RemoteModifyUserRoleEventArgs e)
@@ -329,8 +337,8 @@ namespace Brimerel.Agent.DeviceConnect
 
         private void StopListeningRemoteCommands(DeviceMqttClientProxy client)
         {
-            // Once one unsubscribe has run, this flag makes every later call return immediately,
-            // even for a different client.
+            // Once one unsubscribe has run, this flag makes later calls return immediately until
+            // handlers are attached to a client again.
             if (_isRemoteCommandsUnsubscribed)
             {
                 return;
