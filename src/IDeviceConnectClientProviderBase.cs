@@ -28,8 +28,8 @@ namespace Brimerel.Agent.DeviceConnect
         /// <summary>
         /// Renew or create a new client.
         /// </summary>
-        /// <param name="pesudo">Pseudo or not.</param>
+        /// <param name="pseudo">Pseudo or not.</param>
         /// <param name="deviceId">Registration device Id.</param>
-        void Renew(bool pesudo = false, string deviceId = null);
+        void Renew(bool pseudo = false, string deviceId = null);
     }
 }

@@ -23,17 +23,17 @@ namespace Brimerel.Agent.DeviceConnect
         /// <summary>
         /// Unlink User Cloud.
         /// </summary>
-        /// <param name="pricipalId">principal Id.</param>
+        /// <param name="principalId">principal Id.</param>
         /// <returns>response.</returns>
-        string UnlinkUserCloud(string pricipalId);
+        string UnlinkUserCloud(string principalId);
 
         /// <summary>
-        /// Unlink User Cloud.
+        /// Modify User Role.
         /// </summary>
         /// <param name="newRole">new Role.</param>
         /// <param name="principalId">principal Id.</param>
         /// <param name="requestId">request Id.</param>
-        /// <param name="requestedPrincipalId">requated Principal Id.</param>
+        /// <param name="requestedPrincipalId">requested Principal Id.</param>
         /// <returns>result.</returns>
         (string userRole, string error) ModifyUserRole(string newRole, string principalId, string requestId, string requestedPrincipalId);
     }

@@ -31,11 +31,11 @@ namespace Brimerel.Agent.DeviceConnect
         {
             // Subscribes to the client present now. If the provider later swaps clients, the new
             // one is not listened to.
-            _deviceConnectClientProvider.Client.IotError += IotErrorRecievedEventHandler;
+            _deviceConnectClientProvider.Client.IotError += IotErrorReceivedEventHandler;
         }
 
 
-        public void IotErrorRecievedEventHandler(object sender, Exception iotException)
+        public void IotErrorReceivedEventHandler(object sender, Exception iotException)
         {
             var message = iotException.Message;
 
@@ -105,7 +105,7 @@ namespace Brimerel.Agent.DeviceConnect
 
         public void StopListeningRemoteException(IDeviceMqttClient client)
         {
-            if (client != null) client.IotError -= IotErrorRecievedEventHandler;
+            if (client != null) client.IotError -= IotErrorReceivedEventHandler;
         }
     }
 }

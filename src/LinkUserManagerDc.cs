@@ -113,13 +113,13 @@ namespace Brimerel.Agent.DeviceConnect
         /// <summary>
         /// Unlink or Remove user from device connect cloud. To be used by CLI
         /// </summary>
-        /// <param name="pricipalId"></param>
+        /// <param name="principalId"></param>
         /// <returns></returns>
-        public string UnlinkUserCloud(string pricipalId)
+        public string UnlinkUserCloud(string principalId)
         {
             try
             {
-                var retVal = _deviceConnectClientProvider.Client.UnlinkUser(pricipalId).Result;
+                var retVal = _deviceConnectClientProvider.Client.UnlinkUser(principalId).Result;
 
                 // A missing body is treated as an unlinking that did not finish, and the caller
                 // gets a recovery instruction instead of null.

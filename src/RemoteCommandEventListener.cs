@@ -157,13 +157,13 @@ namespace Brimerel.Agent.DeviceConnect
                 // the order it was added.
                 foreach (var args in _eventCollection.GetConsumingEnumerable())
                 {
-                    ComsumeEventArgs(args);
+                    ConsumeEventArgs(args);
                 }
             });
         }
 
         [ExcludeFromCodeCoverage]
-        private void ComsumeEventArgs(object args)
+        private void ConsumeEventArgs(object args)
         {
             // Dispatches by runtime type name; an item whose type matches no case is dropped
             // silently.

@@ -161,15 +161,15 @@ namespace Tests
             var handler = (IotExceptionHandler)host.Get<IIotExceptionHandler>();
             IotCommandException Code(string code) => new(new IotErrorMessage { errorCode = code, errorMessage = code.ToLowerInvariant() });
 
-            handler.IotErrorRecievedEventHandler(this, new TimeoutException("late"));
-            handler.IotErrorRecievedEventHandler(this, Code("ERROR_IN_SAVING_LINKCODE"));
-            handler.IotErrorRecievedEventHandler(this, Code("USER_ALREADY_LINKED"));
-            handler.IotErrorRecievedEventHandler(this, Code("INVALID_AUTHTOKEN"));
-            handler.IotErrorRecievedEventHandler(this, Code("INVALID_CREDENTIALS"));
-            handler.IotErrorRecievedEventHandler(this, Code("DEVICE_NOT_FOUND"));
-            handler.IotErrorRecievedEventHandler(this, new IotCommandException(null));
-            handler.IotErrorRecievedEventHandler(this, new IotRemoteCommandException("remote"));
-            handler.IotErrorRecievedEventHandler(this, new InvalidOperationException("other"));
+            handler.IotErrorReceivedEventHandler(this, new TimeoutException("late"));
+            handler.IotErrorReceivedEventHandler(this, Code("ERROR_IN_SAVING_LINKCODE"));
+            handler.IotErrorReceivedEventHandler(this, Code("USER_ALREADY_LINKED"));
+            handler.IotErrorReceivedEventHandler(this, Code("INVALID_AUTHTOKEN"));
+            handler.IotErrorReceivedEventHandler(this, Code("INVALID_CREDENTIALS"));
+            handler.IotErrorReceivedEventHandler(this, Code("DEVICE_NOT_FOUND"));
+            handler.IotErrorReceivedEventHandler(this, new IotCommandException(null));
+            handler.IotErrorReceivedEventHandler(this, new IotRemoteCommandException("remote"));
+            handler.IotErrorReceivedEventHandler(this, new InvalidOperationException("other"));
 
             Assert.Equal(new[]
             {
@@ -193,7 +193,7 @@ namespace Tests
             var renewals = 0;
             host.Provider.ClientRenewed += (_, _) => renewals++;
 
-            provider.Renew(pesudo: true);
+            provider.Renew(pseudo: true);
             Assert.True(provider.IsPseudo);
 
             provider.Renew(deviceId: deviceId);
