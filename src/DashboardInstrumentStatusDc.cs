@@ -48,20 +48,20 @@ namespace Brimerel.Agent.DeviceConnect
         private UpdateDeviceStatusRequestV2 ToSysadexInstrumentStatusRequest(InstrumentStateForDeviceConnect instStateForDeviceConnect)
         {
             // Dictionary.Add throws on a duplicate key, so each field name must appear once.
-            var updateDeviceStatusRequestV2 = new Dictionary<string, object>();
-            updateDeviceStatusRequestV2.Add("deviceId", instStateForDeviceConnect.deviceId);
-            updateDeviceStatusRequestV2.Add("remainingTime", instStateForDeviceConnect.remainingTime);
-            updateDeviceStatusRequestV2.Add("totalTime", instStateForDeviceConnect.totalTime);
-            updateDeviceStatusRequestV2.Add("instrumentName", instStateForDeviceConnect.instrumentName);
-            updateDeviceStatusRequestV2.Add("status", instStateForDeviceConnect.status);
-            updateDeviceStatusRequestV2.Add("description", instStateForDeviceConnect.description);
-            updateDeviceStatusRequestV2.Add("serialNumber", instStateForDeviceConnect.serialNumber);
-            updateDeviceStatusRequestV2.Add("lastStatusUpdateTimestamp", instStateForDeviceConnect.lastStatusUpdateTimestamp);
-            updateDeviceStatusRequestV2.Add("currentOperator", instStateForDeviceConnect.currentOperator);
-            updateDeviceStatusRequestV2.Add("instrumentConfiguration", instStateForDeviceConnect.instrumentConfiguration);
-            updateDeviceStatusRequestV2.Add("currentSampleQueue", instStateForDeviceConnect.currentSampleQueue);
-            updateDeviceStatusRequestV2.Add("processStatusColor", instStateForDeviceConnect.processStatusColor);
-            return new UpdateDeviceStatusRequestV2 { status = updateDeviceStatusRequestV2 };
+            var status = new Dictionary<string, object>();
+            status.Add("deviceId", instStateForDeviceConnect.deviceId);
+            status.Add("remainingTime", instStateForDeviceConnect.remainingTime);
+            status.Add("totalTime", instStateForDeviceConnect.totalTime);
+            status.Add("instrumentName", instStateForDeviceConnect.instrumentName);
+            status.Add("status", instStateForDeviceConnect.status);
+            status.Add("description", instStateForDeviceConnect.description);
+            status.Add("serialNumber", instStateForDeviceConnect.serialNumber);
+            status.Add("lastStatusUpdateTimestamp", instStateForDeviceConnect.lastStatusUpdateTimestamp);
+            status.Add("currentOperator", instStateForDeviceConnect.currentOperator);
+            status.Add("instrumentConfiguration", instStateForDeviceConnect.instrumentConfiguration);
+            status.Add("currentSampleQueue", instStateForDeviceConnect.currentSampleQueue);
+            status.Add("processStatusColor", instStateForDeviceConnect.processStatusColor);
+            return new UpdateDeviceStatusRequestV2 { status = status };
         }
     }
 }

@@ -22,11 +22,11 @@ namespace Brimerel.Agent.DeviceConnect
         /// all yield a PseudoClient. Both known client types currently build the same kind of
         /// client.
         /// </summary>
-        public IDeviceMqttClient Create(DeviceConnectClientTypes clientTypes, string deviceType ,string deviceId, bool connect=true)
+        public IDeviceMqttClient Create(DeviceConnectClientTypes clientType, string deviceType ,string deviceId, bool connect=true)
         {
             try
             {
-                switch (clientTypes)
+                switch (clientType)
                 {
                     case DeviceConnectClientTypes.StatusOnly:
                         {

@@ -8,6 +8,6 @@ namespace Brimerel.Agent.DeviceConnect
         /// With connect left at its default of true, the returned client is expected to be
         /// connected already; pass false to get a client that has not yet connected.
         /// </summary>
-        IDeviceMqttClient Create(DeviceConnectClientTypes clientTypes, string deviceType, string deviceId, bool connect = true);
+        IDeviceMqttClient Create(DeviceConnectClientTypes clientType, string deviceType, string deviceId, bool connect = true);
     }
 }

@@ -52,7 +52,7 @@ namespace Brimerel.Agent.DeviceConnect
             };
             // The local manager must accept the link first; only on success is the request sent to
             // the gateway, so a local failure never reaches the cloud.
-            var (linkCode, error) = _manager.LinkUserCloud(userName, password, deviceName);
+            var (principalId, error) = _manager.LinkUserCloud(userName, password, deviceName);
 
             if (error != null)
             {
@@ -63,7 +63,7 @@ namespace Brimerel.Agent.DeviceConnect
                 };
             }
             // The gateway request carries only user name and password; deviceName and the returned
-            // link code are used solely by the local step.
+            // principal id are used solely by the local step.
             return _gwClientFactory.LinkUser(inputRequest);
         }
 

@@ -143,11 +143,11 @@ namespace Brimerel.Agent.DeviceConnect
             // The client must be renewed with the new device id before the ping, or the ping would
             // run under the old identity.
             _deviceConnectClientProvider.Renew(deviceId: initializeInstrumentResult.Entity.deviceId);
-            var isRegistered = _deviceConnectClientProvider.Client.Ping();
+            var pingResponse = _deviceConnectClientProvider.Client.Ping();
 
             // At this point the cloud already holds the registration, so a failed ping still
             // returns an error even though credentials were issued.
-            if (isRegistered.Result.Status != IotMsgStatus.success)
+            if (pingResponse.Result.Status != IotMsgStatus.success)
             {
                 return (null,
                     "Instrument Registered, ping was unsuccessful");
