@@ -30,7 +30,7 @@ namespace Brimerel.Agent.DeviceConnect
                 UpdateDeviceStatusRequestV2 instrumentStatusRequest = ToSysadexInstrumentStatusRequest(instStateForDeviceConnect);
                 // Blocks on the async call with .Result, so failures arrive wrapped in an
                 // AggregateException; that is why the catch prefers the inner exception's message.
-                var response = _deviceConnectClientProvider.Client.UpdateDeviceStatusV2(instrumentStatusRequest).Result;
+                _ = _deviceConnectClientProvider.Client.UpdateDeviceStatusV2(instrumentStatusRequest).Result;
                 return null;
             }
             catch (Exception e)

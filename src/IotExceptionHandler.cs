@@ -45,10 +45,8 @@ namespace Brimerel.Agent.DeviceConnect
                     ProgressNotifyColor.Red);
             }
 
-            else if (iotException is IotCommandException)
+            else if (iotException is IotCommandException commandException)
             {
-                var commandException = iotException as IotCommandException;
-
                 // A command exception with no error payload is reported as an admin-authentication
                 // failure.
                 if (commandException.ErrorMessage != null)

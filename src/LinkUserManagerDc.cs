@@ -59,14 +59,13 @@ namespace Brimerel.Agent.DeviceConnect
         {
             try
             {
-                IotMessageResponse<LinkUserResponse> retVal;
                 var userLinkRequest = new LinkUserRequestSM
                 {
                     username = userName,
                     password = password,
                     deviceName = deviceName
                 };
-                retVal = _deviceConnectClientProvider.Client.LinkUserAndSaveCert(userLinkRequest).Result;
+                var retVal = _deviceConnectClientProvider.Client.LinkUserAndSaveCert(userLinkRequest).Result;
                 // On success the error is normally null. On failure the principal id is null; both
                 // may be null if the response has neither.
                 return (retVal.Entity?.principalId, retVal.ErrorMessage?.errorMessage);

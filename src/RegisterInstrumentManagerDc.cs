@@ -58,7 +58,7 @@ namespace Brimerel.Agent.DeviceConnect
                 throw new Exception(initializeDeviceError);
             }
 
-            var result = new InitializeInstrumentData
+            return new InitializeInstrumentData
             {
                 Certificate = initializeDeviceResponse.certificate,
                 DeviceId = initializeDeviceResponse.deviceId,
@@ -66,7 +66,6 @@ namespace Brimerel.Agent.DeviceConnect
                 PublicKey = initializeDeviceResponse.publicKey,
                 EndpointAddress = initializeDeviceResponse.endpointAddress
             };
-            return result;
         }
 
         private (string status, string errorRemarks) RenameDeviceWithDeviceConnectIot(string newName, string principalId)
@@ -161,8 +160,7 @@ namespace Brimerel.Agent.DeviceConnect
             try
             {
 
-                var (principalId, errorRemarks) = _linkUserManagerInternal.LinkUserCloud(userName, userPass, instName);
-                return (principalId, errorRemarks);
+                return _linkUserManagerInternal.LinkUserCloud(userName, userPass, instName);
             }
             catch (Exception ex)
             {

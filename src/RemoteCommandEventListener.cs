@@ -219,7 +219,7 @@ namespace Brimerel.Agent.DeviceConnect
                 return;
             }
             // Rename commands are ignored until the agent holds a token.
-            if (!Service.Model.Util.ICAgentSettingsInstance.HasToken())
+            if (!ICAgentSettingsInstance.HasToken())
             {
                 return;
             }
@@ -272,7 +272,7 @@ namespace Brimerel.Agent.DeviceConnect
 
                 // Without a token the link is routed to the admin-registration event instead of
                 // the normal link event.
-                if (Service.Model.Util.ICAgentSettingsInstance.HasToken())
+                if (ICAgentSettingsInstance.HasToken())
                 {
                     OnLinkUserEventReceived?.Invoke(this, new LinkUserEventArgs(linkUserRequest));
                 }
