@@ -5,7 +5,7 @@ namespace Brimerel.Agent.DeviceConnect
 {
     /// <summary>
     /// Web-facing wrapper that forwards straight to the internal status manager; the gateway client
-    /// factory is held but not used by the shown method.
+    /// factory is held but not used by its one method.
     /// </summary>
     class DashboardInstrumentStatusWebDc: IDashboardInstrumentStatusWebInternal
     {

@@ -12,7 +12,7 @@ using Brimerel.Sysadex.Device.Sdk.Util;
 namespace Brimerel.Agent.DeviceConnect
 {
     /// <summary>
-    /// Only used as boot strap. Note that CloudConnectionManager ist initialized before the
+    /// Only used as boot strap. Note that CloudConnectionManager is initialized before the
     /// AMAX_RuntimeService in which the device connect service is created
     /// </summary>
     [ExcludeFromCodeCoverage]
@@ -89,7 +89,7 @@ namespace Brimerel.Agent.DeviceConnect
                 var deviceType = "LsmsMassSpec";
 
                 // NOTE : Factory is not initialized during startup for the device type. When the device gets registered,
-                // the device type is properly intialized and then 'client' object is again created.
+                // the device type is properly initialized and then 'client' object is again created.
                 IDeviceMqttClient client = _cloudConnectionManager.IsConnectAllowed ? _factory.Create(clientType, deviceType ,deviceId, false)
                 : _factory.Create(clientType, deviceType, null, false);
                 // we don't start right now. We start after we got the instrument id from API

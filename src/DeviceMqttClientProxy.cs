@@ -105,7 +105,7 @@ namespace Brimerel.Agent.DeviceConnect
                 // connect raises no false event.
                 if (_client.IsConnected)
                 {
-                    //send data from queue sender only when connection was successfull
+                    //send data from queue sender only when connection was successful
                     ConnectionStatusChanged?.Invoke(this, true);
                 }
             }

@@ -108,7 +108,7 @@ namespace Brimerel.Agent.DeviceConnect
             // first; later calls find the consumer already running.
             if (_isServiceStartup)
             {
-                //Delay 20 seconds for cosuming the  command in the current message queue
+                //Delay 20 seconds for consuming the command in the current message queue
                 Task.Delay(20000).ContinueWith(t =>
                 {
                     StartConsume();
